@@ -4,6 +4,9 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Threading;
+using Android.App;
+using Android.Widget;
+using AndroidLookoutUI.ViewControllers;
 using Plugin.BLE;
 using Plugin.BLE.Abstractions;
 using SharedLibrary;
@@ -57,12 +60,40 @@ namespace Lookout.Tests
             return (LookoutHub)Bluetooth.Instance.DeviceConnectedTo;
         }
 
-        public static void Until(Func<bool> condition)
+        /// <summary>
+        /// Launches the app with this hub in range and waits until it has set the hub up.
+        /// </summary>
+        public static LookoutHub Launch(LookoutHub hub = null)
+        {
+            hub ??= Hub();
+            InRange(hub);
+            Launcher.Launch(typeof(ConnectedActivity).Assembly);
+            Until(() => Bluetooth.Instance.DeviceConnectedTo == hub);
+            return hub;
+        }
+
+        public static string Text(string id)
+        {
+            return ((TextView)Launcher.Find(id)).Text;
+        }
+
+        /// <summary>
+        /// What the screen shows of row N of the detector list.
+        /// </summary>
+        public static string Row(int position)
+        {
+            string screen = Launcher.Screen();
+            string row = screen.Substring(screen.IndexOf("row " + position + ":"));
+            int next = row.IndexOf("row " + (position + 1) + ":");
+            return next < 0 ? row : row.Substring(0, next);
+        }
+
+        public static void Until(Func<bool> condition, int seconds = 10)
         {
             Stopwatch watch = Stopwatch.StartNew();
             while (!condition())
             {
-                Assert.True(watch.ElapsedMilliseconds < 10000, "timed out");
+                Assert.True(watch.Elapsed.TotalSeconds < seconds, "timed out");
                 Thread.Sleep(20);
             }
         }

@@ -188,6 +188,26 @@ namespace AndroidLookoutUI.ViewControllers
             return converted;
         }
 
+        /// <summary>
+        /// Refreshes the list on "UpdateList" and raises the high-voltage alert on "Jump".
+        /// </summary>
+        private void UpdateList(object sender, PropertyChangedEventArgs e)
+        {
+            if (Activity == null)
+            {
+                return;
+            }
+
+            if (e.PropertyName == "UpdateList")
+            {
+                Activity.RunOnUiThread(() => myAdapter.NotifyDataSetChanged());
+            }
+            else if (e.PropertyName == "Jump")
+            {
+                Activity.RunOnUiThread(NotifyHighVoltage);
+            }
+        }
+
         private void NotifyHighVoltage()
         {
             // A fixed id of 0 means each alert replaces the previous one instead of stacking.
