@@ -15,6 +15,7 @@ namespace AndroidLookoutUI.ViewControllers
     public class DeviceDataActivity : Activity
     {
         LookoutModel device;
+        int deviceIndex;
         TextView nameText;
         TextView serialText;
         TextView voltageText;
@@ -32,7 +33,8 @@ namespace AndroidLookoutUI.ViewControllers
             batteryText = FindViewById<TextView>(Resource.Id.batteryTextView);
             testText = FindViewById<TextView>(Resource.Id.testTextView);
 
-            device = LookoutManager.Instance.lookoutList[Intent.GetIntExtra("DeviceIndex", 0)];
+            deviceIndex = Intent.GetIntExtra("DeviceIndex", 0);
+            device = LookoutManager.Instance.lookoutList[deviceIndex];
             device.PropertyChanged += DeviceChanged;
             ShowDevice();
         }
@@ -51,7 +53,8 @@ namespace AndroidLookoutUI.ViewControllers
 
         private void ShowDevice()
         {
-            nameText.Text = "Name: " + device.DeviceName;
+            // As in the list, a detector with no name is called by its row.
+            nameText.Text = "Name: " + (device.DeviceName == "" ? "Detector " + (deviceIndex + 1) : device.DeviceName);
             serialText.Text = "Serial: " + device.SerialString;
             voltageText.Text = "System Voltage: " + device.SensitivityString();
             batteryText.Text = "Battery Level: " + device.getBatteryString();
