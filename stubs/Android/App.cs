@@ -428,22 +428,13 @@ namespace Android.App
         }
 
         /// <summary>
-        /// The back key: closes a cancelable dialog, is ignored by one that is not, and otherwise
-        /// closes the top activity.
+        /// The back key: closes the top activity.
         /// </summary>
         public static void Back()
         {
             lock (Ui)
             {
-                Dialog dialog = Dialogs.LastOrDefault();
-                if (dialog == null)
-                {
-                    Top?.Finish();
-                }
-                else if (dialog.Cancelable)
-                {
-                    dialog.Dismiss();
-                }
+                Top?.Finish();
             }
         }
 
