@@ -96,7 +96,7 @@ namespace Android.App
         {
         }
 
-        public bool Cancelable { get; private set; } = true;
+        internal bool Cancelable { get; private set; } = true;
 
         public void SetCancelable(bool flag)
         {
@@ -151,7 +151,7 @@ namespace Android.App
         /// <summary>
         /// Presses the button with this text; false if the dialog has none.
         /// </summary>
-        public bool Press(string text)
+        internal bool Press(string text)
         {
             var button = buttons.FirstOrDefault(b => b.Text == text);
             if (button.Text == null)
@@ -212,7 +212,6 @@ namespace Android.App
     public enum ProgressDialogStyle
     {
         Spinner,
-        Horizontal,
     }
 
     /// <summary>
@@ -226,7 +225,7 @@ namespace Android.App
 
         public bool Indeterminate { get; set; }
 
-        public ProgressDialogStyle Style { get; private set; }
+        internal ProgressDialogStyle Style { get; private set; }
 
         public void SetProgressStyle(ProgressDialogStyle style)
         {
@@ -246,12 +245,12 @@ namespace Android.App
     {
         public string Title { get; internal set; }
         public string Text { get; internal set; }
-        public int SmallIcon { get; internal set; }
-        public int Priority { get; internal set; }
-        public long[] Vibrate { get; internal set; }
-        public Android.Net.Uri Sound { get; internal set; }
-        public int LedArgb { get; internal set; }
-        public PendingIntent ContentIntent { get; internal set; }
+        internal int SmallIcon { get; set; }
+        internal int Priority { get; set; }
+        internal long[] Vibrate { get; set; }
+        internal Android.Net.Uri Sound { get; set; }
+        internal int LedArgb { get; set; }
+        internal PendingIntent ContentIntent { get; set; }
     }
 
     [Flags]
@@ -270,7 +269,7 @@ namespace Android.App
             Intents = intents;
         }
 
-        public Intent[] Intents { get; }
+        internal Intent[] Intents { get; }
     }
 
     public class TaskStackBuilder

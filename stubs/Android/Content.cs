@@ -54,9 +54,9 @@ namespace Android.Content
             Component = type;
         }
 
-        public Type Component { get; }
+        internal Type Component { get; }
 
-        public Android.OS.Bundle Extras { get; } = new Android.OS.Bundle();
+        internal Android.OS.Bundle Extras { get; } = new Android.OS.Bundle();
 
         public Intent PutExtra(string name, int value)
         {
@@ -75,12 +75,12 @@ namespace Android.Content
     /// </summary>
     public class DialogClickEventArgs : EventArgs
     {
-        public DialogClickEventArgs(int which)
+        internal DialogClickEventArgs(int which)
         {
             Which = which;
         }
 
-        public int Which { get; }
+        internal int Which { get; }
     }
 }
 
@@ -88,8 +88,6 @@ namespace Android.Content.PM
 {
     public enum ScreenOrientation
     {
-        Unspecified = -1,
-        Landscape = 0,
         Portrait = 1,
     }
 }
@@ -103,12 +101,12 @@ namespace Android.OS
     {
         readonly Dictionary<string, object> values = new Dictionary<string, object>();
 
-        public void PutInt(string key, int value)
+        internal void PutInt(string key, int value)
         {
             values[key] = value;
         }
 
-        public int GetInt(string key, int defaultValue)
+        internal int GetInt(string key, int defaultValue)
         {
             return values.TryGetValue(key, out object value) ? (int)value : defaultValue;
         }
@@ -129,7 +127,7 @@ namespace Android.Net
             this.text = text;
         }
 
-        public static Uri Parse(string uriString)
+        internal static Uri Parse(string uriString)
         {
             return new Uri(uriString);
         }
@@ -145,9 +143,7 @@ namespace Android.Media
 {
     public enum RingtoneType
     {
-        Ringtone = 1,
         Notification = 2,
-        Alarm = 4,
     }
 
     public static class RingtoneManager

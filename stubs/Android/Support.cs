@@ -38,7 +38,7 @@ namespace Android.Support.V4.App
             get { return IsAdded && View != null; }
         }
 
-        public View View { get; private set; }
+        internal View View { get; private set; }
 
         public virtual void OnCreate(Bundle savedInstanceState)
         {

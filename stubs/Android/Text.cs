@@ -41,7 +41,7 @@ namespace Java.Lang
             Type = type;
         }
 
-        public Type Type { get; }
+        internal Type Type { get; }
 
         public static Class FromType(Type type)
         {
@@ -106,7 +106,7 @@ namespace Android.Text.Style
             ForegroundColor = color;
         }
 
-        public Android.Graphics.Color ForegroundColor { get; }
+        internal Android.Graphics.Color ForegroundColor { get; }
     }
 }
 
@@ -116,7 +116,7 @@ namespace Android.Graphics
     {
         readonly uint argb;
 
-        public Color(uint argb)
+        internal Color(uint argb)
         {
             this.argb = argb;
         }
@@ -145,6 +145,6 @@ namespace Android.Graphics.Drawables
             Name = name;
         }
 
-        public string Name { get; }
+        internal string Name { get; }
     }
 }

@@ -23,12 +23,12 @@ namespace Android.Views
 
         public Context Context { get; }
 
-        public int Id { get; set; }
+        internal int Id { get; set; }
 
         /// <summary>
         /// The name of the view's id in its layout, as the screen shows it.
         /// </summary>
-        public string IdName { get; internal set; }
+        internal string IdName { get; set; }
 
         public bool Enabled { get; set; } = true;
 
@@ -37,7 +37,7 @@ namespace Android.Views
         /// <summary>
         /// A tap: raises Click while the view is enabled.
         /// </summary>
-        public bool PerformClick()
+        internal bool PerformClick()
         {
             if (!Enabled)
             {
@@ -56,7 +56,7 @@ namespace Android.Views
         /// <summary>
         /// The first view of this tree, depth first, that matches.
         /// </summary>
-        public View Find(Func<View, bool> match)
+        internal View Find(Func<View, bool> match)
         {
             return match(this) ? this : Children.Select(child => child.Find(match)).FirstOrDefault(found => found != null);
         }

@@ -23,12 +23,10 @@ namespace Android.Widget
 
         public enum BufferType
         {
-            Normal,
             Spannable,
-            Editable,
         }
 
-        public ICharSequence TextFormatted { get; private set; } = new Java.Lang.String("");
+        ICharSequence TextFormatted { get; set; } = new Java.Lang.String("");
 
         public string Text
         {
@@ -67,7 +65,7 @@ namespace Android.Widget
         {
         }
 
-        public Drawable Drawable { get; private set; }
+        Drawable Drawable { get; set; }
 
         public void SetImageResource(int resId)
         {
@@ -153,13 +151,13 @@ namespace Android.Widget
             FirstVisiblePosition = position;
         }
 
-        public void PerformItemClick(int position)
+        internal void PerformItemClick(int position)
         {
             CheckRow(position);
             ItemClick?.Invoke(this, new ItemClickEventArgs(position));
         }
 
-        public void PerformItemLongClick(int position)
+        internal void PerformItemLongClick(int position)
         {
             CheckRow(position);
             ItemLongClick?.Invoke(this, new ItemLongClickEventArgs(position));
@@ -224,7 +222,6 @@ namespace Android.Widget
 
     public enum ToastLength
     {
-        Short,
         Long,
     }
 

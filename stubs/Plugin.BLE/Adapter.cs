@@ -50,8 +50,7 @@ namespace Plugin.BLE.Abstractions
                 throw new DeviceConnectionException("Device is not in range: " + device?.Name);
             }
 
-            hub.Connect(() => DeviceConnectionLost?.Invoke(this,
-                new DeviceErrorEventArgs { Device = hub, ErrorMessage = "The link was lost" }));
+            hub.Connect(() => DeviceConnectionLost?.Invoke(this, new DeviceErrorEventArgs { Device = hub }));
             DeviceConnected?.Invoke(this, new DeviceEventArgs { Device = hub });
             return Task.CompletedTask;
         }

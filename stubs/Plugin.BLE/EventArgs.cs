@@ -12,11 +12,10 @@ namespace Plugin.BLE.Abstractions.EventArgs
     }
 
     /// <summary>
-    /// A device event with the reason it failed.
+    /// A device event that reports a failure, such as a lost link.
     /// </summary>
     public class DeviceErrorEventArgs : DeviceEventArgs
     {
-        public string ErrorMessage { get; set; }
     }
 
     /// <summary>
