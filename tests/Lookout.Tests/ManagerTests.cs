@@ -85,9 +85,11 @@ namespace Lookout.Tests
             manager.ParseLookoutArray(Data(Record(1), Record(2)));
             Thread.Sleep(6000);
             manager.ParseLookoutArray(Data(Record(1), Record(0)));
-            Thread.Sleep(6500);
+            Thread.Sleep(5500);
+            Assert.Equal(2, manager.lookoutList.Count);
 
-            Assert.Equal(1, Assert.Single(manager.lookoutList).DeviceID);
+            Until(() => manager.lookoutList.Count == 1);
+            Assert.Equal(1, manager.lookoutList[0].DeviceID);
         }
     }
 }

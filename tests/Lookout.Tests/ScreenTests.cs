@@ -136,10 +136,10 @@ namespace Lookout.Tests
             Launcher.Tap("_345kvButton");
             Assert.Equal("System Voltage will be changed to 345kV", ((AlertDialog)Launcher.Dialogs.Last()).Message);
             Launcher.Press("Yes");
+            Assert.Contains("progress: Updating Voltage...", Launcher.Screen());
 
             Until(() => hub.WritesTo("SENSITIVITY_UUID").Length == 1);
             Assert.Equal(new byte[] { 0x73 }, hub.WritesTo("SENSITIVITY_UUID")[0]);
-            Assert.Contains("progress: Updating Voltage...", Launcher.Screen());
         }
 
         [Fact]
