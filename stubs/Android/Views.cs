@@ -21,7 +21,7 @@ namespace Android.Views
             Context = context;
         }
 
-        public Context Context { get; }
+        internal Context Context { get; }
 
         internal int Id { get; set; }
 
@@ -94,12 +94,12 @@ namespace Android.Views
             get { return children; }
         }
 
-        public void AddView(View child)
+        internal void AddView(View child)
         {
             children.Add(child);
         }
 
-        public void RemoveAllViews()
+        internal void RemoveAllViews()
         {
             children.Clear();
         }
