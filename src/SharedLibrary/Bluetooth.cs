@@ -234,8 +234,6 @@ namespace SharedLibrary
         private byte[] sensitivity;
         private byte[] serial;
         private int signalStrength;
-        private byte[] powerByte = new byte[1];
-        private byte[] writeByteArray = new byte[5];
 
         #endregion
 
@@ -339,8 +337,8 @@ namespace SharedLibrary
                 try
                 {
                     // Any failure in service or characteristic setup lands here, for example a
-                    // missing characteristic leaves it null and the subscription below throws. The
-                    // connection is then reported as failed.
+                    // characteristic the hub does not serve. The connection is then reported as
+                    // failed and the link to the device is closed.
                     await ConnectToServicesAsync(device);
                 }
                 catch (Exception e)
@@ -351,10 +349,10 @@ namespace SharedLibrary
 
                     Connected = false;
                     Console.WriteLine("Connect To Device TryCatch");
-                    if(deviceConnectedTo != null)
-                    {
-                        DisconnectFromDevice();
-                    }
+                    // deviceConnectedTo is set only once setup completes, so the device itself is
+                    // disconnected; DeviceDisconnected then stops the RSSI timer.
+                    DisconnectFromDevice();
+                    await adapter.DisconnectDeviceAsync(device);
                 }
             });
         }
@@ -396,13 +394,14 @@ namespace SharedLibrary
                 {
                     try
                     {
-                        // ConnectToDevice starts its own task and returns at once. Connection
-                        // errors are thrown inside that task, not caught by this try.
-                        ConnectToDevice();
+                        // A failed connection to the chosen hub is thrown here and reported as no
+                        // devices found.
+                        await ConnectToDevice();
                     }
                     catch (Exception e)
                     {
                         e.ToString();
+                        RaisePropertyChangedEvent("NoDevicesFound");
                         if (deviceConnectedTo != null)
                         {
                             DisconnectFromDevice();
@@ -422,10 +421,10 @@ namespace SharedLibrary
         /// <summary>
         /// ConnectToDevice: Connect to the closest Lookout Device Found
         /// </summary>
-        private void ConnectToDevice()
+        private Task ConnectToDevice()
         {
             Console.WriteLine("ConnectingToDevice!");
-            Task.Run(  async () => 
+            return Task.Run(  async () => 
             {
                 // discoveredLookouts is non-empty here, so a device is always found.
                 IDevice lookout = FindClosestLookout();
@@ -447,9 +446,8 @@ namespace SharedLibrary
 
                 sensitivityCharacter = await SetUpCharacteristicsAsync(Guid.Parse(_UUIDS.SENSITIVITY_UUID), "Sensitivity");
                 firmCharacter = await SetUpCharacteristicsAsync(Guid.Parse(_UUIDS.FIRMWARE_UUID), "Firmware");
-                // SetUpCharacteristicsAsync returns null instead of throwing when a characteristic
-                // is missing. Any use of a null characteristic then throws inside the caller's
-                // try.
+                // SetUpCharacteristicsAsync throws when a characteristic cannot be obtained, so
+                // setup fails inside the caller's try.
                 chargerSerialCharacter = await SetUpCharacteristicsAsync(Guid.Parse(_UUIDS.SERIAL_UUID), "Charger");
                 testCharacter = await SetUpCharacteristicsAsync(Guid.Parse(_UUIDS.TEST_UUID), "Test");
                 powerCharacter = await SetUpCharacteristicsAsync(Guid.Parse(_UUIDS.POWER_UUID), "Power");
@@ -492,7 +490,10 @@ namespace SharedLibrary
             try
             {
                 ICharacteristic tempCharacteristic = await service.GetCharacteristicAsync(id);
-                return tempCharacteristic;
+                if (tempCharacteristic != null)
+                {
+                    return tempCharacteristic;
+                }
             }
             catch (Exception e)
             {
@@ -500,7 +501,7 @@ namespace SharedLibrary
                 Console.WriteLine("TryCatch Characteristic - " + characteristicName);
             }
 
-            return null;
+            throw new Exception("Failed To Set Up Characteristic " + characteristicName);
         }
 
         #endregion
@@ -549,8 +550,8 @@ namespace SharedLibrary
         public async void WriteIndiviualSensitivity(byte[] newSensitivity, byte[] deviceSerial)
         {
             // The individual command is 5 bytes: the value, then the 4-byte serial, which tells it
-            // apart from the 1-byte global write. This buffer is shared with
-            // TurnIndividualDeviceOff, so overlapping calls can overwrite each other's bytes.
+            // apart from the 1-byte global write. Each call fills its own buffer.
+            byte[] writeByteArray = new byte[5];
             writeByteArray[0] = newSensitivity[0];
             writeByteArray[1] = deviceSerial[0];
             writeByteArray[2] = deviceSerial[1];
@@ -584,7 +585,7 @@ namespace SharedLibrary
             detectorsTurnedOffManually = false;
             // Power command values are 0x01 for on and 0x02 for off. A 1-byte write applies to all
             // detectors, and a 5-byte write with a serial applies to one.
-            powerByte[0] = 0x01;
+            byte[] powerByte = { 0x01 };
 
             await Task.Run(async () =>
             {
@@ -619,7 +620,7 @@ namespace SharedLibrary
         {
             // The manual flag is set before the write, so it stays true even when the write fails.
             detectorsTurnedOffManually = true;
-            powerByte[0] = 0x02;
+            byte[] powerByte = { 0x02 };
 
             await Task.Run(async () =>
             {
@@ -644,6 +645,7 @@ namespace SharedLibrary
         {
             // Uses the same 5-byte layout as the individual sensitivity write, with 0x02 meaning
             // off.
+            byte[] writeByteArray = new byte[5];
             writeByteArray[0] = 0x02;
             writeByteArray[1] = deviceSerial[0];
             writeByteArray[2] = deviceSerial[1];
@@ -724,8 +726,13 @@ namespace SharedLibrary
         public async void WriteName(byte[] deviceSerial, byte[] name)
         {
             // The packet is a 4-byte serial followed by a 16-byte name. Shorter names are padded
-            // with zeros, and a name longer than 16 bytes throws IndexOutOfRangeException before
-            // the write.
+            // with zeros, and a name longer than 16 bytes is not written.
+            if (name.Length > 16)
+            {
+                Console.WriteLine("Name Longer Than 16 Bytes");
+                return;
+            }
+
             byte[] temp = new byte[20];
             temp[0] = deviceSerial[0];
             temp[1] = deviceSerial[1];

@@ -75,10 +75,12 @@ namespace SharedLibrary
 			Array.Copy(lookoutInfo, 0, lookoutOneArray, 0, 8);
 
 			// If the first record is all zero bytes, the hub is reporting no detectors, so the
-			// list is emptied. This is checked before the 16-byte length test, so an 8-byte
-			// all-zero packet still clears the list.
+			// list is emptied, the alert is re-armed and "UpdateList" raised. This is checked
+			// before the 16-byte length test, so an 8-byte all-zero packet still clears the list.
 			if (lookoutOneArray.SequenceEqual(noDevicesArray)) {
 				lookoutList.Clear();
+				HandleListUpdatesWithAlert();
+				RaisePropertyChangedEvent("UpdateList");
 				return;
 			}
 

@@ -11,14 +11,13 @@ namespace Plugin.BLE.Abstractions
 {
     /// <summary>
     /// The phone's Bluetooth LE adapter. A scan finds the hubs in InRange and ends when ScanTimeout
-    /// has elapsed; a connection fails for a hub out of range, and a dropped link is reported.
+    /// has elapsed; a connection fails for a hub out of range, and a dropped or closed link is
+    /// reported.
     /// </summary>
     public class Adapter : IAdapter
     {
         public event EventHandler<DeviceEventArgs> DeviceConnected;
-#pragma warning disable CS0067 // Nothing in the app disconnects on purpose, so nothing raises it.
         public event EventHandler<DeviceEventArgs> DeviceDisconnected;
-#pragma warning restore CS0067
         public event EventHandler<DeviceErrorEventArgs> DeviceConnectionLost;
         public event EventHandler<DeviceEventArgs> DeviceDiscovered;
         public event EventHandler ScanTimeoutElapsed;
@@ -52,6 +51,16 @@ namespace Plugin.BLE.Abstractions
 
             hub.Connect(() => DeviceConnectionLost?.Invoke(this, new DeviceErrorEventArgs { Device = hub }));
             DeviceConnected?.Invoke(this, new DeviceEventArgs { Device = hub });
+            return Task.CompletedTask;
+        }
+
+        /// <summary>
+        /// Closes the link to the device on purpose and reports it disconnected.
+        /// </summary>
+        public Task DisconnectDeviceAsync(IDevice device)
+        {
+            (device as LookoutHub)?.Disconnect();
+            DeviceDisconnected?.Invoke(this, new DeviceEventArgs { Device = device });
             return Task.CompletedTask;
         }
     }

@@ -31,6 +31,7 @@ namespace Plugin.BLE.Abstractions.Contracts
 
         Task StartScanningForDevicesAsync();
         Task ConnectToDeviceAsync(IDevice device);
+        Task DisconnectDeviceAsync(IDevice device);
     }
 
     /// <summary>

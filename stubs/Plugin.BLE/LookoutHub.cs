@@ -106,6 +106,11 @@ namespace Stubs
             Connected = true;
         }
 
+        internal void Disconnect()
+        {
+            Connected = false;
+        }
+
         public Task<bool> UpdateRssiAsync()
         {
             if (Connected)

@@ -25,9 +25,12 @@ namespace Lookout.Tests
             manager.ParseLookoutArray(new byte[7]);
             manager.ParseLookoutArray(Record(3));
             Assert.Equal(2, manager.lookoutList.Count);
+            bool updated = false;
+            manager.PropertyChanged += (sender, e) => updated |= e.PropertyName == "UpdateList";
 
             manager.ParseLookoutArray(new byte[8]);
             Assert.Empty(manager.lookoutList);
+            Assert.True(updated);
         }
 
         [Fact]
@@ -57,6 +60,10 @@ namespace Lookout.Tests
             manager.ParseLookoutArray(Data(Record(1), Record(2)));
             manager.ParseLookoutArray(Data(Record(1, alert: 3), Record(2)));
             Assert.Equal(2, jumps);
+
+            manager.ParseLookoutArray(new byte[16]);
+            manager.ParseLookoutArray(Data(Record(1, alert: 3), Record(2)));
+            Assert.Equal(3, jumps);
         }
 
         [Fact]
