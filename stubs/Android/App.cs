@@ -40,6 +40,10 @@ namespace Android.App
         {
         }
 
+        protected virtual void OnDestroy()
+        {
+        }
+
         public void SetContentView(int layoutResID)
         {
             Content = LayoutInflater.From(this).Inflate(layoutResID, null, false);
@@ -84,6 +88,7 @@ namespace Android.App
 
         internal virtual void Destroy()
         {
+            OnDestroy();
         }
     }
 

@@ -1,5 +1,5 @@
 // Stand-in for the Android v4 support library (Android.Support.V4.App, .Content, .View):
-// fragments, the pager that hosts them, notifications and drawables.
+// fragments, the pager that hosts them, notifications, drawables and colours.
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
@@ -16,8 +16,8 @@ namespace Android.Support.V4.App
     using View = Android.Views.View;
 
     /// <summary>
-    /// A part of an activity's screen; attached to its activity before OnCreate, detached when the
-    /// activity is destroyed.
+    /// A part of an activity's screen; attached to its activity before OnCreate, destroyed and
+    /// detached when the activity is destroyed.
     /// </summary>
     public class Fragment
     {
@@ -53,6 +53,10 @@ namespace Android.Support.V4.App
         {
         }
 
+        public virtual void OnDestroy()
+        {
+        }
+
         public void StartActivity(Intent intent)
         {
             Activity.StartActivity(intent);
@@ -71,7 +75,7 @@ namespace Android.Support.V4.App
     }
 
     /// <summary>
-    /// An activity that hosts fragments and passes its resume on to them.
+    /// An activity that hosts fragments and passes its resume and destroy on to them.
     /// </summary>
     public class FragmentActivity : Activity
     {
@@ -95,8 +99,11 @@ namespace Android.Support.V4.App
         {
             foreach (Fragment fragment in SupportFragmentManager.Fragments)
             {
+                fragment.OnDestroy();
                 fragment.Attach(null);
             }
+
+            base.Destroy();
         }
     }
 
@@ -229,6 +236,10 @@ namespace Android.Support.V4.App
 
 namespace Android.Support.V4.Content
 {
+    using System;
+    using System.IO;
+    using System.Xml.Linq;
+
     public static class ContextCompat
     {
         /// <summary>
@@ -238,6 +249,24 @@ namespace Android.Support.V4.Content
         {
             context.OpenResource("Drawable", id, ".png").Dispose();
             return new Drawable(context.ResourceName("Drawable", id));
+        }
+
+        /// <summary>
+        /// One of the app's colours from its values/colors.xml, as 0xAARRGGBB; a missing one fails.
+        /// </summary>
+        public static int GetColor(Context context, int id)
+        {
+            string name = context.ResourceName("Color", id);
+            XElement colors;
+            using (Stream file = context.GetType().Assembly.GetManifestResourceStream("values/colors.xml")
+                ?? throw new FileNotFoundException("Resource file not found: values/colors.xml"))
+            {
+                colors = XElement.Load(file);
+            }
+
+            string hex = colors.Elements("color").Single(color => (string)color.Attribute("name") == name).Value.Trim().TrimStart('#');
+            uint argb = Convert.ToUInt32(hex, 16);
+            return (int)(hex.Length == 6 ? argb | 0xFF000000 : argb);
         }
     }
 }

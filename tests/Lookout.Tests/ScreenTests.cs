@@ -1,5 +1,7 @@
 using System.Linq;
+using System.Reflection;
 using Android.App;
+using Android.Support.V4.App;
 using Android.Support.V4.View;
 using Android.Widget;
 using AndroidLookoutUI.ViewControllers;
@@ -35,10 +37,35 @@ namespace Lookout.Tests
             Until(() => Launcher.LastToast == "No LookOut charger found. Check that it is on and in range.");
         }
 
+        /// <summary>
+        /// Gives a pager a Devices tab as the system restores one: through the parameterless
+        /// constructor.
+        /// </summary>
+        class RestoredDevicesTab : FragmentPagerAdapter
+        {
+            public RestoredDevicesTab(FragmentManager fm) : base(fm)
+            {
+            }
+
+            public override int Count
+            {
+                get { return 1; }
+            }
+
+            public override Fragment GetItem(int position)
+            {
+                return new DeviceListFragment();
+            }
+        }
+
         [Fact]
         public void DataNotificationsShowRowsAndTheDevicesCount()
         {
-            Launch().SendData(twoDetectors);
+            var hub = Launch();
+            var activity = (FragmentActivity)Launcher.Top;
+            new ViewPager(activity).Adapter = new RestoredDevicesTab(activity.SupportFragmentManager);
+
+            hub.SendData(twoDetectors);
 
             Assert.Equal("Devices (2)", ((ViewPager)Launcher.Find("viewPager")).Titles[1]);
             Assert.Contains("normal_icon", Row(0));
@@ -188,6 +215,10 @@ namespace Lookout.Tests
 
             Assert.Null(Launcher.Top);
             Assert.Empty(LookoutManager.Instance.lookoutList);
+            foreach (object singleton in new object[] { Bluetooth.Instance, LookoutManager.Instance })
+            {
+                Assert.Null(singleton.GetType().GetField("PropertyChanged", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(singleton));
+            }
         }
 
         [Fact]

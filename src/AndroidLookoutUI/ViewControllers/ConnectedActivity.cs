@@ -30,6 +30,13 @@ namespace AndroidLookoutUI.ViewControllers
             Bluetooth.Instance.ScanForDevices();
         }
 
+        protected override void OnDestroy()
+        {
+            LookoutManager.Instance.PropertyChanged -= UpdateTabTitles;
+            Bluetooth.Instance.PropertyChanged -= NoDevicesFound;
+            base.OnDestroy();
+        }
+
         /// <summary>
         /// Keeps the "Devices (N)" title in step with the detector list.
         /// </summary>

@@ -39,6 +39,12 @@ namespace AndroidLookoutUI.ViewControllers
             ShowDevice();
         }
 
+        protected override void OnDestroy()
+        {
+            device.PropertyChanged -= DeviceChanged;
+            base.OnDestroy();
+        }
+
         private void DeviceChanged(object sender, PropertyChangedEventArgs e)
         {
             if (e.PropertyName == "UpdateModel")

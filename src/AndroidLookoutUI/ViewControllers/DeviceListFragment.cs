@@ -29,8 +29,8 @@ namespace AndroidLookoutUI.ViewControllers
         Notification notification;
 
         /// <summary>
-        /// The context passed here is what the adapter and item clicks use; the parameterless
-        /// constructor leaves it null, which disables DisplayLookoutInfo.
+        /// The adapter and item clicks use the context; OnCreate sets it to the attached activity,
+        /// as the system recreates a fragment through the parameterless constructor.
         /// </summary>
         public DeviceListFragment(Context context)
         {
@@ -49,8 +49,8 @@ namespace AndroidLookoutUI.ViewControllers
         public override void OnCreate(Bundle savedInstanceState)
         {
             base.OnCreate(savedInstanceState);
-            // Subscriptions are made once per fragment instance and are not removed in this file,
-            // so every new instance adds another handler to the singletons.
+            mContext = Activity;
+            // Subscriptions are made once per fragment instance and removed in OnDestroy.
             manager.PropertyChanged += UpdateList;
             bluetooth.PropertyChanged += GlobalDeviceEvents;
 
@@ -58,11 +58,11 @@ namespace AndroidLookoutUI.ViewControllers
             // NotifyHighVoltage would have nothing to post.
             if (Activity != null)
             {
-                Android.Content.Intent backIntent = new Intent(Activity, typeof(DeviceListFragment));
+                Android.Content.Intent backIntent = new Intent(Activity, typeof(ConnectedActivity));
                 Android.App.TaskStackBuilder stackBuilder = Android.App.TaskStackBuilder.Create(Activity);
                 stackBuilder.AddParentStack(Java.Lang.Class.FromType(typeof(ConnectedActivity)));
                 stackBuilder.AddNextIntent(backIntent);
-                // The back stack places ConnectedActivity under the tapped notification;
+                // The tapped notification opens ConnectedActivity, the screen that holds the list;
                 // UpdateCurrent lets a rebuilt intent replace the extras of an existing one with
                 // request code 0.
                 PendingIntent resultPendingIntent = stackBuilder.GetPendingIntent(0, PendingIntentFlags.UpdateCurrent);
@@ -73,7 +73,7 @@ namespace AndroidLookoutUI.ViewControllers
                         .SetPriority(1)
                         .SetVibrate(new long[] { 3000, 3000, 3000 })
                         .SetSound(RingtoneManager.GetDefaultUri(RingtoneType.Notification))
-                        .SetLights(Resource.Color.colorAccent, (int)(3000), (int)(3000))
+                        .SetLights(Android.Support.V4.Content.ContextCompat.GetColor(Activity, Resource.Color.colorAccent), (int)(3000), (int)(3000))
                         .SetContentTitle("High Voltage Alert")
                         .SetContentText("High Voltage Detected!")
                         .SetSmallIcon(Resource.Drawable.triangleAlert_icon);
@@ -81,6 +81,13 @@ namespace AndroidLookoutUI.ViewControllers
                 notification = builder.Build();
                 notificationManagerCompact = NotificationManagerCompat.From(Activity);
             }
+        }
+
+        public override void OnDestroy()
+        {
+            manager.PropertyChanged -= UpdateList;
+            bluetooth.PropertyChanged -= GlobalDeviceEvents;
+            base.OnDestroy();
         }
 
 
@@ -165,10 +172,10 @@ namespace AndroidLookoutUI.ViewControllers
 
         private void GlobalDeviceEvents(object sender, PropertyChangedEventArgs e)
         {
-            if(e.PropertyName == "ChargerSerialChanged")
+            if(e.PropertyName == "ChargerSerialChanged" && chargerSerial != null)
             {
-                // Only the "ChargerSerialChanged" notification updates the label; other property
-                // names from the shared Bluetooth object are ignored.
+                // Only the "ChargerSerialChanged" notification updates the label, once the view is
+                // created; other property names from the shared Bluetooth object are ignored.
                 chargerSerial.Text = "Charger Serial: " + ConvertByteArrayToString(bluetooth.Serial);
                 
             }

@@ -56,11 +56,22 @@ namespace AndroidLookoutUI.ViewControllers
         public override void OnCreate(Bundle savedInstanceState)
         {
             base.OnCreate(savedInstanceState);
+            // The system recreates a fragment through the parameterless constructor, so the
+            // context is the activity it is attached to.
+            mContext = Activity;
             // DeviceInfoChanged reruns UpdateUI on every manager change, so the label and button
             // states follow the current detector list.
             manager.PropertyChanged += DeviceInfoChanged;
             bluetooth.PropertyChanged += ConnectionUpdates;
             bluetooth.PropertyChanged += UpdateSignalStrength;
+        }
+
+        public override void OnDestroy()
+        {
+            manager.PropertyChanged -= DeviceInfoChanged;
+            bluetooth.PropertyChanged -= ConnectionUpdates;
+            bluetooth.PropertyChanged -= UpdateSignalStrength;
+            base.OnDestroy();
         }
 
 
@@ -95,9 +106,8 @@ namespace AndroidLookoutUI.ViewControllers
                 int signalValue = bluetooth.SignalStrength;
                 Console.WriteLine("Signal Strength: " + bluetooth.SignalStrength);
 
-                // Activity is not null-checked here, unlike the other handlers, so this runs only
-                // while the fragment is attached.
-                Activity.RunOnUiThread(() =>
+                // Nothing is shown while the fragment is detached.
+                Activity?.RunOnUiThread(() =>
                 {
                     if (manager.lookoutList.Count != 0)
                     {
@@ -124,8 +134,7 @@ namespace AndroidLookoutUI.ViewControllers
         {
             View view = inflater.Inflate(Resource.Layout.settings, container, false);
 
-            // The progress dialog is built from mContext, so it needs the constructor that takes a
-            // context.
+            // The progress dialog is built from mContext, the activity set in OnCreate.
             progress = new ProgressDialog(mContext);
             progress.Indeterminate = true;
             progress.SetProgressStyle(ProgressDialogStyle.Spinner);
@@ -357,18 +366,20 @@ namespace AndroidLookoutUI.ViewControllers
         /// </summary>
         private void UpdateUI()
         {
-            // 9 is used as "no level seen yet"; a detector reporting exactly 9 is treated as the
-            // first one again and its comparison is skipped.
+            // tempVoltage starts at 9 for an empty list; firstLevel marks that no detector's level
+            // has been captured yet.
             byte tempVoltage = (byte)9;
+            bool firstLevel = true;
             string voltage = null;
 
             foreach (LookoutModel device in manager.lookoutList)
             {
                 // Once the first level is captured, a null entry falls through to the else branch
                 // and throws on SensitivityLevel.
-                if (device != null && tempVoltage == 9)
+                if (device != null && firstLevel)
                 {
                     tempVoltage = device.SensitivityLevel;
+                    firstLevel = false;
                     continue;
                 }
                 else
