@@ -38,7 +38,14 @@ namespace Android.Content
         /// </summary>
         internal Stream OpenResource(string kind, int id, string extension)
         {
-            string path = kind.ToLowerInvariant() + "/" + ResourceName(kind, id) + extension;
+            return OpenResourceFile(kind.ToLowerInvariant() + "/" + ResourceName(kind, id) + extension);
+        }
+
+        /// <summary>
+        /// Opens a file of the app's Resources folder by its path, e.g. values/colors.xml.
+        /// </summary>
+        internal Stream OpenResourceFile(string path)
+        {
             return GetType().Assembly.GetManifestResourceStream(path)
                 ?? throw new FileNotFoundException("Resource file not found: " + path);
         }

@@ -258,8 +258,7 @@ namespace Android.Support.V4.Content
         {
             string name = context.ResourceName("Color", id);
             XElement colors;
-            using (Stream file = context.GetType().Assembly.GetManifestResourceStream("values/colors.xml")
-                ?? throw new FileNotFoundException("Resource file not found: values/colors.xml"))
+            using (Stream file = context.OpenResourceFile("values/colors.xml"))
             {
                 colors = XElement.Load(file);
             }
