@@ -141,13 +141,13 @@ namespace SharedLibrary
 		private void AddLookoutDevice(byte[] lookoutDevice) {
 			byte[] deviceIdArray = new byte[4];
 
-			// The record layout read here is ID in bytes 0-3, then battery, strength, state and
-			// alert in bytes 4-7. This differs from the order listed above the constructor, which
-			// this code does not follow.
+			// The record layout read here is ID in bytes 0-3, then battery, alert, pass/fail and
+			// sensitivity level in bytes 4-7. This differs from the order listed above the
+			// constructor, which this code does not follow.
 			byte battery = lookoutDevice[4];
-			byte strength = lookoutDevice[5];
-			byte state = lookoutDevice[6];
-			byte alert = lookoutDevice[7];
+			byte alert = lookoutDevice[5];
+			byte passFail = lookoutDevice[6];
+			byte sensitivityLevel = lookoutDevice[7];
 
 			//Parse DeviceID
 			Array.Copy(lookoutDevice, 0, deviceIdArray, 0, 4);
@@ -163,11 +163,11 @@ namespace SharedLibrary
 
 			int indexOfLookout = ContainsLookoutAtIndex(deviceID);
 			if (indexOfLookout != -1) {
-				lookoutList[indexOfLookout].UpdateLookoutModel(alert, battery, strength, state);
+				lookoutList[indexOfLookout].UpdateLookoutModel(sensitivityLevel, battery, alert, passFail);
 			} else {
 				// A new detector starts with an empty name. A later name packet fills it in
 				// through ParseLookoutName.
-				LookoutModel newDevice = new LookoutModel("", deviceID, deviceIdArray, alert, battery, state, strength);
+				LookoutModel newDevice = new LookoutModel("", deviceID, deviceIdArray, sensitivityLevel, battery, passFail, alert);
 				lookoutList.Add(newDevice);
             }
 
