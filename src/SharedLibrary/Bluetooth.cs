@@ -872,8 +872,7 @@ namespace SharedLibrary
                 try
                 {
                     // This returns the last cached RSSI without refreshing it.
-                    String signalStrength = DeviceConnectedTo.Rssi.ToString();
-                    return signalStrength;
+                    return DeviceConnectedTo.Rssi.ToString();
                 }
                 catch 
                 {
@@ -890,8 +889,7 @@ namespace SharedLibrary
         public String GetTimeStamp()
         {
             // The format is local time with 24-hour hours, for example 20240131235959.
-            String timeStamp = DateTime.Now.ToString("yyyyMMddHHmmss");
-            return timeStamp;
+            return DateTime.Now.ToString("yyyyMMddHHmmss");
         }
 
         /// <summary>
@@ -901,8 +899,7 @@ namespace SharedLibrary
         {
             if (PropertyChanged != null)
             {
-                PropertyChangedEventArgs p = new PropertyChangedEventArgs(propertyName);
-                PropertyChanged(this, p);
+                PropertyChanged(this, new PropertyChangedEventArgs(propertyName));
             }
         }
     }

@@ -272,8 +272,7 @@ namespace SharedLibrary
 			// The handler runs on whatever thread delivered the Bluetooth callback. Subscribers
 			// that touch the UI must marshal to the UI thread themselves.
 			if (PropertyChanged != null) {
-				PropertyChangedEventArgs p = new PropertyChangedEventArgs(propertyName);
-				PropertyChanged(this, p);
+				PropertyChanged(this, new PropertyChangedEventArgs(propertyName));
 			}
 		}
 	}

@@ -224,8 +224,7 @@ namespace SharedLibrary
             }
 
             int deviceSerial = BitConverter.ToInt32(array, 0);
-            string serialString = "100LO" + deviceSerial;
-            return serialString;
+            return "100LO" + deviceSerial;
         }
 
         /// <summary>
@@ -284,8 +283,7 @@ namespace SharedLibrary
             // This check lets the model be built and updated before anyone subscribes.
             if (PropertyChanged != null)
             {
-                var eventArgs = new PropertyChangedEventArgs(propertyName);
-                PropertyChanged(this, eventArgs);
+                PropertyChanged(this, new PropertyChangedEventArgs(propertyName));
             }
         }
     }

@@ -139,8 +139,7 @@ namespace AndroidLookoutUI.ViewAdapters
             // name is not replaced.
             if (deviceName == "")
             {
-                int deviceNameAsInt = position + 1;
-                deviceName = "Detector " + deviceNameAsInt;
+                deviceName = "Detector " + (position + 1);
             }
 
             txtName.Text = "Name: " + deviceName;

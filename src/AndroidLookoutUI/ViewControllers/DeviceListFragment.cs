@@ -42,8 +42,7 @@ namespace AndroidLookoutUI.ViewControllers
 
         public static DeviceListFragment newIntance(Context context)
         {
-            DeviceListFragment fragment = new DeviceListFragment(context);
-            return fragment;
+            return new DeviceListFragment(context);
         }
 
         public override void OnCreate(Bundle savedInstanceState)
@@ -191,8 +190,7 @@ namespace AndroidLookoutUI.ViewControllers
             // Reads the first four bytes, so an array shorter than four throws; on a little-endian
             // device, reversing makes this a big-endian read, e.g. 00 00 01 02 gives 258.
             int serialInt = BitConverter.ToInt32(info, 0);
-            string converted = "100LOC" + serialInt;
-            return converted;
+            return "100LOC" + serialInt;
         }
 
         /// <summary>

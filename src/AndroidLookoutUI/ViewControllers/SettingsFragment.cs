@@ -48,8 +48,7 @@ namespace AndroidLookoutUI.ViewControllers
 
         public static SettingsFragment newIntance(Android.Content.Context context)
         {
-            SettingsFragment fragment = new SettingsFragment(context);
-            return fragment;
+            return new SettingsFragment(context);
         }
 
 
