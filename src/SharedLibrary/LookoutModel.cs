@@ -235,7 +235,7 @@ namespace SharedLibrary
         {
             // BatteryLevel is shown as it stands, from 0 to 255, with no scaling or clamping. For
             // example, 87 gives "87%".
-            return Convert.ToDecimal(BatteryLevel) + "%";
+            return BatteryLevel + "%";
         }
 
         /// <summary>

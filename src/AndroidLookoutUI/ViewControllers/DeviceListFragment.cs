@@ -72,7 +72,7 @@ namespace AndroidLookoutUI.ViewControllers
                         .SetPriority(1)
                         .SetVibrate(new long[] { 3000, 3000, 3000 })
                         .SetSound(RingtoneManager.GetDefaultUri(RingtoneType.Notification))
-                        .SetLights(Android.Support.V4.Content.ContextCompat.GetColor(Activity, Resource.Color.colorAccent), (int)(3000), (int)(3000))
+                        .SetLights(Android.Support.V4.Content.ContextCompat.GetColor(Activity, Resource.Color.colorAccent), 3000, 3000)
                         .SetContentTitle("High Voltage Alert")
                         .SetContentText("High Voltage Detected!")
                         .SetSmallIcon(Resource.Drawable.triangleAlert_icon);

@@ -367,7 +367,7 @@ namespace AndroidLookoutUI.ViewControllers
         {
             // tempVoltage starts at 9 for an empty list; firstLevel marks that no detector's level
             // has been captured yet.
-            byte tempVoltage = (byte)9;
+            byte tempVoltage = 9;
             bool firstLevel = true;
             string voltage = null;
 
