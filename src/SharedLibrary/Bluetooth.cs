@@ -532,7 +532,7 @@ namespace SharedLibrary
                 // If the hub is not connected, sensitivityCharacter is null. The exception is
                 // caught and logged, so the call silently does nothing.
                 bool success = await sensitivityCharacter.WriteAsync(newSensitivity);
-                if (!success) { throw new Exception("Fai1led To Write Global Sensitivity"); }
+                if (!success) { throw new Exception("Failed To Write Global Sensitivity"); }
 
                 // The stored sensitivity and its change event are updated only after the hub
                 // confirms the write.
